@@ -334,7 +334,7 @@ namespace PumpkinCarving
             {
                 gallop.Stop();
             }
-            if(gallop.State != SoundState.Playing && game.useScene == 1 && game.soundOn == true)
+            if(gallop.State != SoundState.Playing && game.useScene == 1 && game.soundOn == true && game.guiMode == GuiMode.Showoff)
                 playGallop();
 
             if (game.guiMode == PumpkinCarving.GuiMode.Showoff && game.soundOn == false)

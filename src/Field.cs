@@ -162,7 +162,7 @@ namespace PumpkinCarving
                 scarecrowCloth[i].mesh.Draw();
             }
             vortex.Draw(gameTime);
-            game.pumpkin.DrawSimple(gameTime);
+            game.pumpkin.DrawSimple(gameTime, Matrix.Identity);
         }
     }
 }

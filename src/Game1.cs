@@ -682,7 +682,7 @@ namespace PumpkinCarving
                                     AudioManager.playWrongMove();
                                 }
                                 cutter.cutouts[cutter.CurrentSegment].pointMoving = -1;
-                                for (int i = cutter.cutouts.Count - 1; i >= 0; i--)
+                                for (int i = 0; i < cutter.cutouts.Count; i++)
                                 {
                                     try
                                     {
@@ -690,7 +690,7 @@ namespace PumpkinCarving
                                     }
                                     catch (Exception e)
                                     {
-                                        cutter.cutouts.RemoveAt(i);
+                                        cutter.cutouts.RemoveAt(i--);
                                     }
                                 }
                             }

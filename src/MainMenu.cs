@@ -465,6 +465,10 @@ namespace PumpkinCarving
 
             game.spriteBatch.Begin(SpriteBlendMode.AlphaBlend);
             game.spriteBatch.Draw(edgeDarken, Vector2.Zero, Color.White);
+            if (showHelp)
+            {
+                game.spriteBatch.Draw(helpBG, Vector2.Zero, Color.White);
+            }
             game.spriteBatch.End();
 
         }

@@ -237,7 +237,7 @@ namespace PumpkinCarving
                 fog.Meshes[0].Draw();
             }
             game.GraphicsDevice.RenderState.DepthBufferWriteEnable = true;
-            game.pumpkin.DrawSimple(gameTime);
+            game.pumpkin.DrawSimple(gameTime, Matrix.Identity);
         }
     }
 }

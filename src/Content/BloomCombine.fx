@@ -1,0 +1,7 @@
+// Placeholder effect for the stand-in renderer: one technique, one pass.
+technique Main
+{
+    pass P0
+    {
+    }
+}

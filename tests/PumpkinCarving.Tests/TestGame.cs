@@ -19,7 +19,7 @@ namespace PumpkinCarving.Tests
         public static readonly string[] toCarve = { "", "Start", "", "A", "" };
         static Vector2[] screenUVs;
 
-        public Queue<string> lines = new Queue<string>();
+        public Queue<object> lines = new Queue<object>();
         public Action afterDraw;
         public StringWriter output = new StringWriter();
         public string storage;
@@ -38,6 +38,15 @@ namespace PumpkinCarving.Tests
             {
                 lines.Enqueue(line);
             }
+            return this;
+        }
+
+        /// <summary>
+        /// Runs the check after the Draw of the frame before it.
+        /// </summary>
+        public TestGame Then(Action check)
+        {
+            lines.Enqueue(check);
             return this;
         }
 
@@ -119,16 +128,28 @@ namespace PumpkinCarving.Tests
 
         class LineReader : TextReader
         {
-            Queue<string> lines;
+            Queue<object> lines;
 
-            public LineReader(Queue<string> l)
+            public LineReader(Queue<object> l)
             {
                 lines = l;
             }
 
             public override string ReadLine()
             {
-                return lines.Count > 0 ? lines.Dequeue() : null;
+                while (lines.Count > 0)
+                {
+                    object next = lines.Dequeue();
+                    if (next is Action)
+                    {
+                        ((Action)next)();
+                    }
+                    else
+                    {
+                        return (string)next;
+                    }
+                }
+                return null;
             }
         }
     }

@@ -9,9 +9,8 @@ namespace PumpkinCarving.Tests
         [Fact]
         public void RightStickTurnsTheCameraByEasingAndPointsArePickedOnlyOnceItStops()
         {
-            TestGame game = new TestGame();
-            game.afterDraw = game.FillPumpkinTargets;
-            game.Play(TestGame.toCarve).Play("RightThumb=1,0", "A", "");
+            TestGame game = TestGame.Carving();
+            game.Play("RightThumb=1,0", "A", "");
             game.Then(() =>
             {
                 Assert.True(game.camera.transitioning);
@@ -31,9 +30,7 @@ namespace PumpkinCarving.Tests
         [Fact]
         public void SelectingAnotherOutlineTurnsTheCameraToFaceItsCentre()
         {
-            TestGame game = new TestGame();
-            game.afterDraw = game.FillPumpkinTargets;
-            game.Play(TestGame.toCarve)
+            TestGame game = TestGame.Carving()
                 .Play(TestGame.Move(-120, -120)).Play("A", "").Play(TestGame.Move(240, 0)).Play("A", "").Play(TestGame.Move(0, 240)).Play("A", "")
                 .Play("Y", "").Play(TestGame.Move(120, 0)).Play("A", "").Play(TestGame.Move(120, 0)).Play("A", "").Play(TestGame.Move(0, -120)).Play("A", "")
                 .Play("RightShoulder", "*60");

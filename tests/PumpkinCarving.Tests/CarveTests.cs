@@ -11,16 +11,9 @@ namespace PumpkinCarving.Tests
         // the corners of a square, from the cursor's start at the screen's centre
         static readonly Vector2 p0 = new Vector2(520, 240), p1 = new Vector2(760, 240), p2 = new Vector2(760, 480), p3 = new Vector2(520, 480);
 
-        static TestGame Carving()
-        {
-            TestGame game = new TestGame();
-            game.afterDraw = game.FillPumpkinTargets;
-            return game.Play(TestGame.toCarve);
-        }
-
         static TestGame Square()
         {
-            return Carving()
+            return TestGame.Carving()
                 .Play(TestGame.Move(-120, -120)).Play("A", "")
                 .Play(TestGame.Move(240, 0)).Play("A", "")
                 .Play(TestGame.Move(0, 240)).Play("A", "")

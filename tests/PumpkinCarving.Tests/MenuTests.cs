@@ -1,7 +1,4 @@
-using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Xml.Serialization;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Media;
 using Xunit;
@@ -69,36 +66,22 @@ namespace PumpkinCarving.Tests
         public void IdleSpellStartsTheShowOffWithASavedCarving()
         {
             TestGame game = new TestGame();
-            CutterData data = new CutterData();
-            CutoutData cutout = new CutoutData();
-            cutout.uvs = new List<Vector2> { new Vector2(0.1f, 0.1f), new Vector2(0.2f, 0.1f), new Vector2(0.2f, 0.2f) };
-            cutout.points = new List<Vector3> { new Vector3(1, 1, 1), new Vector3(2, 1, 1), new Vector3(2, 2, 1) };
-            data.cutouts = new List<CutoutData> { cutout };
-            PumpkinFilenames list = new PumpkinFilenames();
-            list.filenames = new List<string> { "Jack.crv" };
-            Directory.CreateDirectory(game.container);
-            using (FileStream fs = File.Create(Path.Combine(game.container, "Jack.crv")))
-            {
-                new XmlSerializer(typeof(CutterData)).Serialize(fs, data);
-            }
-            using (FileStream fs = File.Create(Path.Combine(game.container, "pumpkinFilenames.crv")))
-            {
-                new XmlSerializer(typeof(PumpkinFilenames)).Serialize(fs, list);
-            }
+            CutterData data = TestGame.Outline(new Vector2(0.1f, 0.1f), new Vector2(0.2f, 0.1f), new Vector2(0.2f, 0.2f));
+            game.Store("Jack.crv", data);
+            game.StoreNames("Jack.crv");
             game.Play(TestGame.toMainMenu).Play("*1190").Then(() => Assert.Equal(GuiMode.MainMenu, game.guiMode));
             game.Play("*20");
             game.RunAll();
 
             Assert.Equal(GuiMode.Showoff, game.guiMode);
-            Assert.Equal(cutout.uvs, game.cutter.cutouts[0].getUVPoints().Select(p => p.uv));
+            Assert.Equal(data.cutouts[0].uvs, game.cutter.cutouts[0].getUVPoints().Select(p => p.uv));
         }
 
         [Fact]
         public void NewPumpkinAsksThenAClearsTheCarvingAndBKeepsIt()
         {
-            TestGame game = new TestGame();
-            game.afterDraw = game.FillPumpkinTargets;
-            game.Play(TestGame.toCarve).Play("A", "", "Start", "", "DPadDown", "", "A", "");
+            TestGame game = TestGame.Carving();
+            game.Play("A", "", "Start", "", "DPadDown", "", "A", "");
             game.Then(() => Assert.Contains("startNewPumpkin", game.lastScreen));
             game.Play("B", "").Then(() => Assert.Single(game.cutter.cutouts[0].getPoints()));
             game.Play("A", "", "A", "");

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Xml.Serialization;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Xunit;
@@ -25,48 +24,6 @@ namespace PumpkinCarving.Tests
             Guide.SimulateTrialMode = true;
         }
 
-        static TestGame Carving()
-        {
-            TestGame game = new TestGame();
-            game.afterDraw = game.FillPumpkinTargets;
-            return game.Play(TestGame.toCarve);
-        }
-
-        static CutterData Carving(params Vector2[] uvs)
-        {
-            CutterData data = new CutterData();
-            data.cutouts = new List<CutoutData>();
-            CutoutData cutout = new CutoutData();
-            cutout.uvs = uvs.ToList();
-            cutout.points = uvs.Select(uv => new Vector3(uv.X * 100, uv.Y * 100, 0)).ToList();
-            data.cutouts.Add(cutout);
-            return data;
-        }
-
-        static void Write(TestGame game, object data, string name)
-        {
-            Directory.CreateDirectory(game.container);
-            using (FileStream fs = File.Create(Path.Combine(game.container, name)))
-            {
-                new XmlSerializer(data.GetType()).Serialize(fs, data);
-            }
-        }
-
-        static T Read<T>(TestGame game, string name)
-        {
-            using (FileStream fs = File.OpenRead(Path.Combine(game.container, name)))
-            {
-                return (T)new XmlSerializer(typeof(T)).Deserialize(fs);
-            }
-        }
-
-        static void Saved(TestGame game, params string[] names)
-        {
-            PumpkinFilenames list = new PumpkinFilenames();
-            list.filenames = names.ToList();
-            Write(game, list, "pumpkinFilenames.crv");
-        }
-
         static List<Vector2> UVs(Cutter cutter)
         {
             return cutter.cutouts.SelectMany(c => c.getUVPoints()).Select(p => p.uv).ToList();
@@ -75,7 +32,7 @@ namespace PumpkinCarving.Tests
         [Fact]
         public void SavedCarvingLandsAsXmlAndLoadingItRebuildsTheSameOutlines()
         {
-            TestGame game = Carving();
+            TestGame game = TestGame.Carving();
             List<Vector2> carved = null;
             List<Vector3> points = null;
             game.Play(triangle).Then(() =>
@@ -88,10 +45,10 @@ namespace PumpkinCarving.Tests
             game.Play(openLoad).Play("A", "");
             game.RunAll();
 
-            CutterData saved = Read<CutterData>(game, "Jack.crv");
+            CutterData saved = game.Stored<CutterData>("Jack.crv");
             Assert.Equal(points, saved.cutouts[0].points);
             Assert.Equal(carved, saved.cutouts[0].uvs);
-            Assert.Equal(new[] { "Jack.crv" }, Read<PumpkinFilenames>(game, "pumpkinFilenames.crv").filenames);
+            Assert.Equal(new[] { "Jack.crv" }, game.Stored<PumpkinFilenames>("pumpkinFilenames.crv").filenames);
             Assert.Equal(carved, UVs(game.cutter));
             Assert.Equal(points, game.cutter.cutouts[0].getPoints());
             Assert.False(game.showLoading);
@@ -100,10 +57,10 @@ namespace PumpkinCarving.Tests
         [Fact]
         public void LoadBrowserShowsEachSavedCarvingAndBRestoresTheCarvingYouHad()
         {
-            TestGame game = Carving();
-            Write(game, Carving(new Vector2(0.1f, 0.1f), new Vector2(0.2f, 0.1f), new Vector2(0.2f, 0.2f)), "A.crv");
-            Write(game, Carving(new Vector2(0.5f, 0.5f), new Vector2(0.6f, 0.5f), new Vector2(0.6f, 0.6f)), "B.crv");
-            Saved(game, "A.crv", "B.crv");
+            TestGame game = TestGame.Carving();
+            game.Store("A.crv", TestGame.Outline(new Vector2(0.1f, 0.1f), new Vector2(0.2f, 0.1f), new Vector2(0.2f, 0.2f)));
+            game.Store("B.crv", TestGame.Outline(new Vector2(0.5f, 0.5f), new Vector2(0.6f, 0.5f), new Vector2(0.6f, 0.6f)));
+            game.StoreNames("A.crv", "B.crv");
             game.Play("A", "").Play(openLoad);
             game.Then(() =>
             {
@@ -126,17 +83,17 @@ namespace PumpkinCarving.Tests
         [Fact]
         public void YDeletesTheShownCarvingAfterAskingAndShowsTheNext()
         {
-            TestGame game = Carving();
-            Write(game, Carving(new Vector2(0.1f, 0.1f), new Vector2(0.2f, 0.1f), new Vector2(0.2f, 0.2f)), "A.crv");
-            Write(game, Carving(new Vector2(0.5f, 0.5f), new Vector2(0.6f, 0.5f), new Vector2(0.6f, 0.6f)), "B.crv");
-            Saved(game, "A.crv", "B.crv");
+            TestGame game = TestGame.Carving();
+            game.Store("A.crv", TestGame.Outline(new Vector2(0.1f, 0.1f), new Vector2(0.2f, 0.1f), new Vector2(0.2f, 0.2f)));
+            game.Store("B.crv", TestGame.Outline(new Vector2(0.5f, 0.5f), new Vector2(0.6f, 0.5f), new Vector2(0.6f, 0.6f)));
+            game.StoreNames("A.crv", "B.crv");
             game.Play(openLoad).Play("Y", "2", "").Then(() => Assert.True(File.Exists(Path.Combine(game.container, "A.crv"))));
             game.Play("Y", "1", "");
             game.RunAll();
 
             Assert.False(File.Exists(Path.Combine(game.container, "A.crv")));
             Assert.True(File.Exists(Path.Combine(game.container, "B.crv")));
-            Assert.Equal(new[] { "B.crv" }, Read<PumpkinFilenames>(game, "pumpkinFilenames.crv").filenames);
+            Assert.Equal(new[] { "B.crv" }, game.Stored<PumpkinFilenames>("pumpkinFilenames.crv").filenames);
             Assert.Equal(new[] { "B.crv" }, game.filenames.filenames);
             Assert.Equal(0.5f, UVs(game.cutter)[0].X);
         }
@@ -144,9 +101,9 @@ namespace PumpkinCarving.Tests
         [Fact]
         public void ReplacingAListedNameAsksFirstAndKeepingTheOldOneLeavesItsFile()
         {
-            TestGame game = Carving();
-            Write(game, Carving(new Vector2(0.1f, 0.1f), new Vector2(0.2f, 0.1f), new Vector2(0.2f, 0.2f)), "Jack.crv");
-            Saved(game, "Jack.crv");
+            TestGame game = TestGame.Carving();
+            game.Store("Jack.crv", TestGame.Outline(new Vector2(0.1f, 0.1f), new Vector2(0.2f, 0.1f), new Vector2(0.2f, 0.2f)));
+            game.StoreNames("Jack.crv");
             string old = File.ReadAllText(Path.Combine(game.container, "Jack.crv"));
             string[] saveJack = { "Start", "", "DPadDown", "", "DPadDown", "", "A", "Jack" };
             game.Play(triangle).Play(saveJack).Play("2", "");
@@ -154,7 +111,7 @@ namespace PumpkinCarving.Tests
             game.Play(saveJack).Play("1", "");
             game.RunAll();
 
-            Assert.Equal(UVs(game.cutter), Read<CutterData>(game, "Jack.crv").cutouts[0].uvs);
+            Assert.Equal(UVs(game.cutter), game.Stored<CutterData>("Jack.crv").cutouts[0].uvs);
             Assert.Equal(new[] { "Jack.crv" }, game.filenames.filenames);
         }
 
@@ -162,7 +119,7 @@ namespace PumpkinCarving.Tests
         public void SaveInTrialModeEndsAtTheBuyScreenAndWritesNothing()
         {
             Guide.SimulateTrialMode = true;
-            TestGame game = Carving();
+            TestGame game = TestGame.Carving();
             game.Play(triangle).Play("Start", "", "DPadDown", "", "DPadDown", "", "A", "");
             game.Then(() => Assert.Contains("buyText", game.lastScreen));
             game.Play("A", "").Then(() => Assert.Contains("cantBuy", game.lastScreen));

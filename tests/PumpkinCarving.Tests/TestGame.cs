@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Xml.Serialization;
 using Microsoft.Xna.Framework;
 using Xunit;
 
@@ -31,6 +32,53 @@ namespace PumpkinCarving.Tests
         }
 
         public string container { get { return Path.Combine(storage, "PumpkinChop2"); } }
+
+        /// <summary>
+        /// A game in carve mode whose pumpkin targets are filled after each Draw.
+        /// </summary>
+        public static TestGame Carving()
+        {
+            TestGame game = new TestGame();
+            game.afterDraw = game.FillPumpkinTargets;
+            return game.Play(toCarve);
+        }
+
+        /// <summary>
+        /// A carving file's data: one outline through these UVs.
+        /// </summary>
+        public static CutterData Outline(params Vector2[] uvs)
+        {
+            CutterData data = new CutterData();
+            CutoutData cutout = new CutoutData();
+            cutout.uvs = uvs.ToList();
+            cutout.points = uvs.Select(uv => new Vector3(uv.X * 100, uv.Y * 100, 0)).ToList();
+            data.cutouts = new List<CutoutData> { cutout };
+            return data;
+        }
+
+        public void Store(string name, object data)
+        {
+            Directory.CreateDirectory(container);
+            using (FileStream fs = File.Create(Path.Combine(container, name)))
+            {
+                new XmlSerializer(data.GetType()).Serialize(fs, data);
+            }
+        }
+
+        public void StoreNames(params string[] names)
+        {
+            PumpkinFilenames list = new PumpkinFilenames();
+            list.filenames = names.ToList();
+            Store("pumpkinFilenames.crv", list);
+        }
+
+        public T Stored<T>(string name)
+        {
+            using (FileStream fs = File.OpenRead(Path.Combine(container, name)))
+            {
+                return (T)new XmlSerializer(typeof(T)).Deserialize(fs);
+            }
+        }
 
         public TestGame Play(params string[] input)
         {

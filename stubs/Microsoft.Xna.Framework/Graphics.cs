@@ -14,9 +14,9 @@ namespace Microsoft.Xna.Framework.Graphics
     public enum Blend { One, SourceAlpha, InverseSourceAlpha }
     public enum BlendFunction { Add }
     public enum CullMode { None, CullClockwiseFace, CullCounterClockwiseFace }
-    public enum TextureAddressMode { Wrap, Clamp }
+    public enum TextureAddressMode { Wrap }
     public enum PrimitiveType { PointList, LineList, TriangleList, TriangleStrip, TriangleFan }
-    public enum SpriteBlendMode { None, AlphaBlend, Additive }
+    public enum SpriteBlendMode { None, AlphaBlend }
     public enum SpriteSortMode { Deferred, Immediate }
     public enum SaveStateMode { None, SaveState }
     public enum SpriteEffects { None }
@@ -341,7 +341,6 @@ namespace Microsoft.Xna.Framework.Graphics
         public void SetValue(Texture v) { value = v; }
 
         public Matrix GetValueMatrix() { return (Matrix)value; }
-        public float GetValueSingle() { return (float)value; }
     }
 
     public class EffectParameterCollection

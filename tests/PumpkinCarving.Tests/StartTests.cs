@@ -9,13 +9,14 @@ namespace PumpkinCarving.Tests
         public void StartOnPadTwoMakesItThePlayerAndOpensTheMainMenu()
         {
             TestGame game = new TestGame();
+            game.StoreNames("Jack.crv");
             game.Play("", "", "2:Start", "").RunAll();
 
             Assert.Contains("\"Press Start\"", game.screens[0]);
             Assert.Equal(PlayerIndex.Two, game.playerIndex);
             Assert.Equal(GuiMode.MainMenu, game.guiMode);
             Assert.Contains("mainMenu_select/carve", game.lastScreen);
-            Assert.NotNull(game.storageManager.Device);
+            Assert.Equal(new[] { "Jack.crv" }, game.filenames.filenames);
         }
 
         [Fact]

@@ -3,7 +3,6 @@ namespace BloomPostprocess
     //how bright a part must be to glow, how far the glow spreads, and how glow and scene are mixed
     public class BloomSettings
     {
-        public string name;
         public float bloomThreshold;
         public float blurAmount;
         public float bloomIntensity;
@@ -11,10 +10,9 @@ namespace BloomPostprocess
         public float bloomSaturation;
         public float baseSaturation;
 
-        public BloomSettings(string name, float bloomThreshold, float blurAmount, float bloomIntensity,
+        public BloomSettings(float bloomThreshold, float blurAmount, float bloomIntensity,
             float baseIntensity, float bloomSaturation, float baseSaturation)
         {
-            this.name = name;
             this.bloomThreshold = bloomThreshold;
             this.blurAmount = blurAmount;
             this.bloomIntensity = bloomIntensity;
@@ -25,7 +23,7 @@ namespace BloomPostprocess
 
         public static BloomSettings[] PresetSettings =
         {
-            new BloomSettings("Night glow", 0.3f, 3, 1.2f, 1, 1, 1)
+            new BloomSettings(0.3f, 3, 1.2f, 1, 1, 1)
         };
     }
 }

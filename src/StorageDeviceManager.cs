@@ -45,10 +45,7 @@ namespace PumpkinCarving
 
         public void deviceSelectorCallback(IAsyncResult result)
         {
-            if (result != null)
-            {
-                Device = Guide.EndShowStorageDeviceSelector(result);
-            }
+            Device = Guide.EndShowStorageDeviceSelector(result);
             if (SpecificCallback != null)
             {
                 SpecificCallback(result);

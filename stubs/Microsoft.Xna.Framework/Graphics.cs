@@ -36,7 +36,6 @@ namespace Microsoft.Xna.Framework.Graphics
             format = f;
         }
 
-        int PixelSize { get { return format == SurfaceFormat.Color ? 4 : 8; } }
 
         public void Clear(Color c)
         {
@@ -47,7 +46,7 @@ namespace Microsoft.Xna.Framework.Graphics
         public void CopyFrom(Surface s)
         {
             clearColor = s.clearColor;
-            data = s.data == null || s.data.Length != width * height * PixelSize ? null : (byte[])s.data.Clone();
+            data = s.data == null ? null : (byte[])s.data.Clone();
         }
 
         public byte[] Data

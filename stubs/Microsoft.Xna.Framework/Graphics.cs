@@ -36,7 +36,6 @@ namespace Microsoft.Xna.Framework.Graphics
             format = f;
         }
 
-
         public void Clear(Color c)
         {
             data = null;

@@ -398,7 +398,7 @@ namespace PumpkinCarving
         {
             //take the back buffer and draw it through the movie effect
             game.GraphicsDevice.ResolveBackBuffer(backBuffer);
-            game.spriteBatch.Begin(SpriteBlendMode.AlphaBlend);
+            game.spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate, SaveStateMode.None);
             movieEffect.Begin();
             movieEffect.Techniques[0].Passes[0].Begin();
 

@@ -371,8 +371,8 @@ namespace PumpkinCarving
                 game.storageManager.deviceSelectorCallback(result);
             }
             // A null result means the call came straight from Load; otherwise the device prompt
-            // must have completed.
-            if (result == null || result.IsCompleted)
+            // must have completed with a device chosen.
+            if ((result == null || result.IsCompleted) && game.storageManager.Device != null)
             {
                 bool restart = false;
                 StorageContainer container = game.storageManager.Device.OpenContainer("PumpkinChop2");
@@ -887,7 +887,7 @@ namespace PumpkinCarving
         /// </summary>
         public void startNextCut()
         {
-            if (cutouts.Count > 1 || cutouts[0].getPoints().Count > 0)
+            if (cutouts.Count != 1 || cutouts[0].getPoints().Count > 0)
             {
                 //finish other cuts and start a new one
                 cutouts.Add(new Cutout(game));

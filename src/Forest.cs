@@ -217,8 +217,6 @@ namespace PumpkinCarving
             // The horse's root is moved by (-2.25, 9, 2.3). The rider's player uses Identity, so
             // its model space is left as it is.
             horseAnim.Update(gameTime.ElapsedGameTime, true, Matrix.CreateTranslation(new Vector3(-2.25f, 9f, 2.3f)));
-            horseAnim.Update(gameTime.ElapsedGameTime, true, Matrix.CreateTranslation(new Vector3(-2.25f, 9f, 2.3f)));
-            horsemanAnim.Update(gameTime.ElapsedGameTime, true, Matrix.Identity);
             horsemanAnim.Update(gameTime.ElapsedGameTime, true, Matrix.Identity);
 
             for (int i = 0; i < fogRotation.Count; i++)

@@ -482,9 +482,9 @@ namespace PumpkinCarving
                 for (int i = 0; i < cloudPositions.Count; i++)
                 {
                     cloudPositions[i] = new Vector2(cloudPositions[i].X + (float)cloudSpeeds[i] * (float)gameTime.ElapsedGameTime.TotalSeconds, cloudPositions[i].Y);
-                    if (cloudPositions[i].X > 1300)
+                    if (cloudPositions[i].X < -600)
                     {
-                        cloudPositions[i] = new Vector2(-600, cloudPositions[i].Y);
+                        cloudPositions[i] = new Vector2(1300, cloudPositions[i].Y);
                     }
                 }
 
@@ -749,9 +749,9 @@ namespace PumpkinCarving
                 for (int i = 0; i < cloudPositions.Count; i++)
                 {
                     cloudPositions[i] = new Vector2(cloudPositions[i].X + (float)cloudSpeeds[i] * (float)gameTime.ElapsedGameTime.TotalSeconds, cloudPositions[i].Y);
-                    if (cloudPositions[i].X > 1300)
+                    if (cloudPositions[i].X < -600)
                     {
-                        cloudPositions[i] = new Vector2(-600, cloudPositions[i].Y);
+                        cloudPositions[i] = new Vector2(1300, cloudPositions[i].Y);
                     }
                 }
 
@@ -940,7 +940,7 @@ namespace PumpkinCarving
                 if (cameraControl.fadeTimer > 0)
                 {
                     GraphicsDevice.ResolveBackBuffer(resolver);
-                    spriteBatch.Begin(SpriteBlendMode.AlphaBlend,SpriteSortMode.Deferred, SaveStateMode.None);
+                    spriteBatch.Begin(SpriteBlendMode.AlphaBlend,SpriteSortMode.Immediate, SaveStateMode.None);
                     FadeEffect.Parameters["alpha"].SetValue(cameraControl.fadeTimer);
                     FadeEffect.Parameters["ViewportSize"].SetValue(new Vector2(1280, 720));
                     FadeEffect.Parameters["MatrixTransform"].SetValue(Matrix.Identity);

@@ -35,7 +35,7 @@ namespace PumpkinCarving
             //set resolve
             game.GraphicsDevice.ResolveBackBuffer(backBuffer);
             //begin shader passes
-            game.spriteBatch.Begin(SpriteBlendMode.None, SpriteSortMode.Deferred, SaveStateMode.None);
+            game.spriteBatch.Begin(SpriteBlendMode.None, SpriteSortMode.Immediate, SaveStateMode.None);
             effect.Begin();
             effect.Techniques[0].Passes[0].Begin();
             //convert to 0-1 value and set shader params
@@ -46,8 +46,8 @@ namespace PumpkinCarving
             effect.Parameters["lightPosition"].SetValue(new Vector2(posInScreen.X, posInScreen.Y));
             //draw full screen quad with source input image
             game.spriteBatch.Draw(backBuffer, Vector2.Zero, Color.White);
-            // In Deferred mode the sprite is drawn only at End, which is why the effect pass is
-            // ended after this call.
+            // In Immediate mode the batch sets its own shaders at Begin, so the effect pass begun
+            // after it draws the sprite, and the pass is ended after End.
             game.spriteBatch.End();
             //end pass
             effect.Techniques[0].Passes[0].End();

@@ -249,10 +249,9 @@ namespace PumpkinCarving
             // Copies whatever has been drawn so far this frame, which becomes the background shown
             // behind the menu.
             game.GraphicsDevice.ResolveBackBuffer(backBuffer);
-            // The batch is deferred, so its sprites are only submitted at End. That happens while
-            // the movieEffect pass is still active, which sends the scene copy through that
-            // effect.
-            game.spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None);
+            // The batch is immediate, so it sets its own shaders at Begin and the movieEffect pass
+            // begun after it sends the scene copy through that effect.
+            game.spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate, SaveStateMode.None);
             movieEffect.Begin();
             movieEffect.Techniques[0].Passes[0].Begin();
             movieEffect.Parameters["Alpha"].SetValue(alpha);

@@ -48,7 +48,7 @@ namespace PumpkinCarving
 
             S = (S - A) * (S - B) * (S - C) * S;
 
-            S = (float)Math.Sqrt(S);
+            S = (float)Math.Sqrt(Math.Max(S, 0));
 
             return S;
         }

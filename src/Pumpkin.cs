@@ -463,6 +463,7 @@ public class Pumpkin
         if (vertices.Length < 3)
         {
             game.GraphicsDevice.SetRenderTarget(0, null);
+            game.GraphicsDevice.DepthStencilBuffer = dsb2;
             return;
         }
 

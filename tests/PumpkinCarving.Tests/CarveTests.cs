@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Microsoft.Xna.Framework;
 using Xunit;
 
@@ -40,6 +41,16 @@ namespace PumpkinCarving.Tests
             Assert.Single(game.cutter.cutouts);
             Assert.Equal(new[] { UV(p0), UV(p1), UV(p2), UV(p3) }, UVs(game.cutter.cutouts[0]));
             Assert.Equal(2, game.pumpkin.triangles.Count);
+        }
+
+        [Fact]
+        public void APumpkinWithNoOutlinesGivesTheScreenItsDepthBufferBack()
+        {
+            TestGame game = TestGame.Carving();
+            game.RunAll();
+
+            object projected = typeof(Pumpkin).GetField("projectedDSB", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game.pumpkin);
+            Assert.NotSame(projected, game.GraphicsDevice.DepthStencilBuffer);
         }
 
         [Fact]

@@ -1,7 +1,9 @@
+using System;
 using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Media;
+using SkinnedModel;
 using Xunit;
 
 namespace PumpkinCarving.Tests
@@ -19,6 +21,14 @@ namespace PumpkinCarving.Tests
         {
             FieldInfo gallop = typeof(AudioManager).GetField("gallop", BindingFlags.NonPublic | BindingFlags.Instance);
             return ((SoundEffectInstance)gallop.GetValue(AudioManager.audioManager)).State;
+        }
+
+        static TimeSpan RideTime(TestGame game)
+        {
+            BindingFlags own = BindingFlags.NonPublic | BindingFlags.Instance;
+            object forest = typeof(Game1).GetField("forest", own).GetValue(game);
+            object rider = typeof(Forest).GetField("horsemanAnim", own).GetValue(forest);
+            return (TimeSpan)typeof(AnimationPlayer).GetField("currentTime", own).GetValue(rider);
         }
 
         [Fact]
@@ -42,7 +52,11 @@ namespace PumpkinCarving.Tests
         public void ForestDrawsThePumpkinAtTheRidersHand()
         {
             TestGame game = ShowOff(1).Play("*10");
+            TimeSpan before = TimeSpan.Zero;
+            game.Then(() => before = RideTime(game)).Play("");
             game.RunAll();
+
+            Assert.Equal(TimeSpan.FromTicks(TimeSpan.TicksPerSecond / 60), RideTime(game) - before);
 
             Vector3 pumpkin = game.pumpkin.brdfEffect.Parameters["WorldInt"].GetValueMatrix().Translation;
             Assert.InRange((pumpkin - new Vector3(0, 2, 0)).Length(), 0, 0.6f);

@@ -55,6 +55,20 @@ namespace PumpkinCarving.Tests
         }
 
         [Fact]
+        public void AfterLoadingACarvingWithNoPointsYAndAStartAFreshOutline()
+        {
+            TestGame game = TestGame.Carving();
+            game.Store("Blank.crv", TestGame.Outline());
+            game.StoreNames("Blank.crv");
+            game.Play(openLoad).Play("*20", "A", "").Then(() => Assert.Empty(game.cutter.cutouts));
+            game.Play("Y", "", "A", "");
+            game.RunAll();
+
+            Assert.Single(game.cutter.cutouts);
+            Assert.Single(game.cutter.cutouts[0].getPoints());
+        }
+
+        [Fact]
         public void LoadBrowserShowsEachSavedCarvingAndBRestoresTheCarvingYouHad()
         {
             TestGame game = TestGame.Carving();

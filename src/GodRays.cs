@@ -47,7 +47,7 @@ namespace PumpkinCarving
             //draw full screen quad with source input image
             game.spriteBatch.Draw(backBuffer, Vector2.Zero, Color.White);
             // In Immediate mode the batch sets its own shaders at Begin, so the effect pass begun
-            // after it draws the sprite, and the pass is ended after End.
+            // after it is the one that draws the sprite; the pass ends after End.
             game.spriteBatch.End();
             //end pass
             effect.Techniques[0].Passes[0].End();

@@ -268,7 +268,7 @@ namespace PumpkinCarving
                 game.spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None);
                 float alpha = 1;
                 if (infoTimer > 1)
-                    alpha = (float)Math.Min(5 - infoTimer, 1);
+                    alpha = Math.Min(5 - infoTimer, 1);
                 else
                     alpha = infoTimer;
                 game.spriteBatch.DrawString(font, songTitle, new Vector2(128, 500), new Color(1, 1, 1, alpha));

@@ -403,7 +403,7 @@ namespace PumpkinCarving
             movieEffect.Techniques[0].Passes[0].Begin();
 
             movieEffect.Parameters["Alpha"].SetValue(alpha);
-            movieEffect.Parameters["Random"].SetValue((float)rand.Next() / (float)rand.Next());
+            movieEffect.Parameters["Random"].SetValue((float)rand.Next() / rand.Next());
             movieEffect.CommitChanges();
             game.GraphicsDevice.Textures[1] = noise;
             

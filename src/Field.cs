@@ -114,7 +114,7 @@ namespace PumpkinCarving
             fieldEffect.Parameters["light2"].SetValue(new Vector3(0.7f, -1.0f, 0.2f));
             fieldEffect.Parameters["light1Strength"].SetValue(1.0f);
             fieldEffect.Parameters["light2Strength"].SetValue(0.2f);
-            fieldEffect.Parameters["brdfScale"].SetValue((float)0.25f);
+            fieldEffect.Parameters["brdfScale"].SetValue(0.25f);
             game.GraphicsDevice.Textures[1] = fieldBRDF;
 
             for (int i = 0; i < field.Count; i++)
@@ -131,7 +131,7 @@ namespace PumpkinCarving
             cornEffect.Parameters["light2"].SetValue(new Vector3(0.7f, -1.0f, 0.2f));
             cornEffect.Parameters["light1Strength"].SetValue(1.0f);
             cornEffect.Parameters["light2Strength"].SetValue(0.2f);
-            cornEffect.Parameters["brdfScale"].SetValue((float)0.25f);
+            cornEffect.Parameters["brdfScale"].SetValue(0.25f);
             cornEffect.Parameters["Time"].SetValue((float)gameTime.TotalGameTime.TotalSeconds);
             cornEffect.Parameters["windScale"].SetValue(0.004f);
             cornEffect.Parameters["windStrength"].SetValue(20);
@@ -150,7 +150,7 @@ namespace PumpkinCarving
             scarecrowEffect.Parameters["light2"].SetValue(new Vector3(0.7f, -1.0f, 0.2f));
             scarecrowEffect.Parameters["light1Strength"].SetValue(1.0f);
             scarecrowEffect.Parameters["light2Strength"].SetValue(0.2f);
-            scarecrowEffect.Parameters["brdfScale"].SetValue((float)0.25f);            
+            scarecrowEffect.Parameters["brdfScale"].SetValue(0.25f);            
             game.GraphicsDevice.Textures[1] = scarecrowNormal;
             game.GraphicsDevice.Textures[2] = fieldBRDF;
             

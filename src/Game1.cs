@@ -156,7 +156,7 @@ namespace PumpkinCarving
 
             camera.Up = Vector3.UnitY;
 
-            camera.Position = new Vector3(dist * (float)Math.Cos((double)camRot), 75, dist * (float)Math.Sin((double)camRot));
+            camera.Position = new Vector3(dist * (float)Math.Cos(camRot), 75, dist * (float)Math.Sin(camRot));
             camera.Target = new Vector3(0, 50, 0);
             camera.Distance = 150;
             camera.distance = 150;
@@ -481,7 +481,7 @@ namespace PumpkinCarving
                 patch.Update(gameTime);
                 for (int i = 0; i < cloudPositions.Count; i++)
                 {
-                    cloudPositions[i] = new Vector2(cloudPositions[i].X + (float)cloudSpeeds[i] * (float)gameTime.ElapsedGameTime.TotalSeconds, cloudPositions[i].Y);
+                    cloudPositions[i] = new Vector2(cloudPositions[i].X + cloudSpeeds[i] * (float)gameTime.ElapsedGameTime.TotalSeconds, cloudPositions[i].Y);
                     if (cloudPositions[i].X < -600)
                     {
                         cloudPositions[i] = new Vector2(1300, cloudPositions[i].Y);
@@ -585,8 +585,8 @@ namespace PumpkinCarving
                     Vector2 toAdd = Vector2.Zero;
                     toAdd = (GamePad.GetState(playerIndex).ThumbSticks.Left * speed * 2);
                     toAdd.Y = -toAdd.Y;
-                    toAdd.X = (float)(Math.Round((double) toAdd.X));
-                    toAdd.Y = (float)(Math.Round((double)toAdd.Y));
+                    toAdd.X = (float)Math.Round(toAdd.X);
+                    toAdd.Y = (float)Math.Round(toAdd.Y);
 
                     mousePos += toAdd;
                     if (mousePos.X < 0)
@@ -748,7 +748,7 @@ namespace PumpkinCarving
 
                 for (int i = 0; i < cloudPositions.Count; i++)
                 {
-                    cloudPositions[i] = new Vector2(cloudPositions[i].X + (float)cloudSpeeds[i] * (float)gameTime.ElapsedGameTime.TotalSeconds, cloudPositions[i].Y);
+                    cloudPositions[i] = new Vector2(cloudPositions[i].X + cloudSpeeds[i] * (float)gameTime.ElapsedGameTime.TotalSeconds, cloudPositions[i].Y);
                     if (cloudPositions[i].X < -600)
                     {
                         cloudPositions[i] = new Vector2(1300, cloudPositions[i].Y);

@@ -112,8 +112,8 @@ namespace PumpkinCarving
                 else
                     game.GraphicsDevice.Textures[0] = ghost3Texture;
                 //cheap Polar system
-                pos.X = (float)Math.Cos((double)rotations[i]) * distance[i];
-                pos.Z = (float)Math.Sin((double)rotations[i]) * distance[i];
+                pos.X = (float)Math.Cos(rotations[i]) * distance[i];
+                pos.Z = (float)Math.Sin(rotations[i]) * distance[i];
                 //moves the position along the Y axis
                 pos.Y = heights[i];
                 ghostEffect.Parameters["rotation"].SetValue(rotations[i]);

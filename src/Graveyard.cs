@@ -296,8 +296,8 @@ namespace PumpkinCarving
                 // The sprite is scaled by 2, spun about Z at ten times its orbit angle, then moved
                 // to its orbit position. For example, angle 0, radius 50 and height 1 put it at
                 // (50, 0, 1) with no spin.
-                fogEffect.Parameters["World"].SetValue(Matrix.CreateScale((float)2) *
-                    Matrix.CreateRotationZ((float)fogRotation[i] * 10) *
+                fogEffect.Parameters["World"].SetValue(Matrix.CreateScale(2) *
+                    Matrix.CreateRotationZ(fogRotation[i] * 10) *
                     Matrix.CreateTranslation(pos) * fog.Meshes[0].ParentBone.Transform);
                 fog.Meshes[0].Draw();
             }

@@ -257,7 +257,7 @@ namespace PumpkinCarving
             movieEffect.Parameters["Alpha"].SetValue(alpha);
             // A new value every frame, found as the quotient of two random integers, so it is not
             // limited to 0 to 1.
-            movieEffect.Parameters["Random"].SetValue((float)rand.Next() / (float)rand.Next());
+            movieEffect.Parameters["Random"].SetValue((float)rand.Next() / rand.Next());
             movieEffect.CommitChanges();
 
             // Slot 0 holds the sprite's own texture, so the noise texture goes in slot 1 for the

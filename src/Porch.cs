@@ -105,13 +105,13 @@ namespace PumpkinCarving
             List<float> distances = new List<float>();
             for (int i = 0; i < 300; i++)
             {
-                distances.Add((float)(rand.Next(1000) * 0.001f * 60 + 20));
+                distances.Add(rand.Next(1000) * 0.001f * 60 + 20);
             }
             distances.Sort();
             for (int i = distances.Count - 1; i >= 0; i--)
             {
-                fogRotation.Add((float)(rand.Next(628) * 0.01f));
-                fogDistance.Add(new Vector2(distances[i], (float)(rand.Next(100) * 0.01f * 5 - 2.0f)));
+                fogRotation.Add(rand.Next(628) * 0.01f);
+                fogDistance.Add(new Vector2(distances[i], rand.Next(100) * 0.01f * 5 - 2.0f));
             }
 
             fog = game.Content.Load<Model>("fog");
@@ -150,8 +150,8 @@ namespace PumpkinCarving
             porchEffect.Parameters["light2"].SetValue(new Vector3(0.7f, -5.0f, 0.2f));
             porchEffect.Parameters["light1Strength"].SetValue(1);
             porchEffect.Parameters["light2Strength"].SetValue(0.6f);
-            porchEffect.Parameters["brdfScale"].SetValue((float)0.3f);
-            porchEffect.Parameters["specStrength"].SetValue((float)0.6f);
+            porchEffect.Parameters["brdfScale"].SetValue(0.3f);
+            porchEffect.Parameters["specStrength"].SetValue(0.6f);
             game.GraphicsDevice.Textures[1] = porchBRDF;
 
             for (int i = 0; i < porch.Count; i++)
@@ -168,8 +168,8 @@ namespace PumpkinCarving
             lightmapEffect.Parameters["light2"].SetValue(new Vector3(0.7f, -5.0f, 0.2f));
             lightmapEffect.Parameters["light1Strength"].SetValue(1);
             lightmapEffect.Parameters["light2Strength"].SetValue(0.6f);
-            lightmapEffect.Parameters["brdfScale"].SetValue((float)0.3f);
-            lightmapEffect.Parameters["specStrength"].SetValue((float)0.6f);
+            lightmapEffect.Parameters["brdfScale"].SetValue(0.3f);
+            lightmapEffect.Parameters["specStrength"].SetValue(0.6f);
             game.GraphicsDevice.Textures[1] = porchBRDF;
             game.GraphicsDevice.Textures[2] = porchLightmap;
             for (int i = 0; i < porchLightmapped.Count; i++)
@@ -186,7 +186,7 @@ namespace PumpkinCarving
             treeEffect.Parameters["light2"].SetValue(new Vector3(0.7f, -1.0f, 0.2f));
             treeEffect.Parameters["light1Strength"].SetValue(1.0f);
             treeEffect.Parameters["light2Strength"].SetValue(0.2f);
-            treeEffect.Parameters["brdfScale"].SetValue((float)0.25f);
+            treeEffect.Parameters["brdfScale"].SetValue(0.25f);
             treeEffect.Parameters["windScale"].SetValue(0.015f);
             treeEffect.Parameters["windStrength"].SetValue(1);
             treeEffect.Parameters["Time"].SetValue((float)gameTime.TotalGameTime.TotalSeconds * 2.0f);

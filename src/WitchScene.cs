@@ -298,7 +298,7 @@ namespace PumpkinCarving
             for (int i = 0; i < fogDistance.Count; ++i)
             {
                 //get Polar system positioning from first dimension giving distance and second dimension starting height
-                Vector3 pos = new Vector3((float)Math.Cos((double)fogRotation[i]) * fogDistance[i].X, (float)Math.Sin((double)fogRotation[i]) * fogDistance[i].X, fogDistance[i].Y);
+                Vector3 pos = new Vector3((float)Math.Cos(fogRotation[i]) * fogDistance[i].X, (float)Math.Sin(fogRotation[i]) * fogDistance[i].X, fogDistance[i].Y);
                 //loop texture patterns every 3
                 if (i % 3 == 0)
                     Game1.game.GraphicsDevice.Textures[0] = fog1;

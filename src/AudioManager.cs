@@ -330,14 +330,14 @@ namespace PumpkinCarving
         public override void Update(GameTime gameTime)
         {
             if ((gallop.State == SoundState.Playing && game.useScene != 1) || game.soundOn == false ||
-                game.guiMode != PumpkinCarving.GuiMode.Showoff)
+                game.guiMode != GuiMode.Showoff)
             {
                 gallop.Stop();
             }
             if(gallop.State != SoundState.Playing && game.useScene == 1 && game.soundOn == true && game.guiMode == GuiMode.Showoff)
                 playGallop();
 
-            if (game.guiMode == PumpkinCarving.GuiMode.Showoff && game.soundOn == false)
+            if (game.guiMode == GuiMode.Showoff && game.soundOn == false)
             {
                 bubble.Stop();
             }

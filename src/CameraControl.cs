@@ -82,8 +82,8 @@ namespace PumpkinCarving
             if (game.useScene == 1)
             {
                 // Scene 1 uses a much smaller range: Z in -5 to 4.98 and X in -20 to 19.9.
-                startZ = ((rand.Next(500) * 0.02f) - 5) * 1;
-                endZ = ((rand.Next(500) * 0.02f) - 5) * 1;
+                startZ = (rand.Next(500) * 0.02f) - 5;
+                endZ = (rand.Next(500) * 0.02f) - 5;
                 startX = (rand.Next(400) * 0.1f) - 20;
                 endX = (rand.Next(400) * 0.1f) - 20;
                 if ((startX > 5 && endX > 5) || (startX < 5 && endX < 5))

@@ -15,8 +15,8 @@ namespace PumpkinCarving
         private Game1 game;
         public bool active;
 
-        public Microsoft.Xna.Framework.Vector3 lastPos;
-        public Microsoft.Xna.Framework.Vector2 lastUV;
+        public Vector3 lastPos;
+        public Vector2 lastUV;
 
         private VertexDeclaration vertDec;
         public Color baseColor = Color.Black;
@@ -33,7 +33,7 @@ namespace PumpkinCarving
         public CutoutData getCutoutData()
         {
             CutoutData data;
-            data.points = new List<Microsoft.Xna.Framework.Vector3>();
+            data.points = new List<Vector3>();
             data.uvs = new List<Vector2>();
             List<UVVector3> list = getUVPoints();
             for (int n = 0; n < list.Count; n++)
@@ -46,7 +46,7 @@ namespace PumpkinCarving
         }
 
         //draw our cutout
-        public void Draw(Microsoft.Xna.Framework.Matrix mat)
+        public void Draw(Matrix mat)
         {
             game.GraphicsDevice.RenderState.DepthBufferEnable = false;
 
@@ -93,10 +93,10 @@ namespace PumpkinCarving
             game.pumpkin.effect.End();
         }
 
-        public Microsoft.Xna.Framework.Vector3 findCenter()
+        public Vector3 findCenter()
         {
-            List<Microsoft.Xna.Framework.Vector3> points = getPoints();
-            Microsoft.Xna.Framework.Vector3 ctr = Microsoft.Xna.Framework.Vector3.Zero;
+            List<Vector3> points = getPoints();
+            Vector3 ctr = Vector3.Zero;
             for (int n = 0; n < points.Count; n++)
                 ctr += points[n];
             ctr /= points.Count;
@@ -116,7 +116,7 @@ namespace PumpkinCarving
                     verts.Add(new VertexPositionColor(segments[idx].start.position, segments[idx].color));
                 if (segments[idx].end != null)
                     verts.Add(new VertexPositionColor(segments[idx].end.position, segments[idx].color));
-                idx = ++idx;
+                idx++;
             } while (segments[idx - 1].next != null);
             return verts;
         }
@@ -146,7 +146,6 @@ namespace PumpkinCarving
                 if (idx >= 0) pts.Insert(idx, new Vector3(uv, 0));
                 else pts.Add(new Vector3(uv, 0));
                 Polygon poly = new Polygon(pts);
-                Triangulation2D tri = new Triangulation2D();
                 try
                 {
                     Triangulation2D.Triangulate(poly);
@@ -168,7 +167,6 @@ namespace PumpkinCarving
                 for (n = 0; n < points.Count; n++)
                     pts.Add(new Vector3(points[n].uv, 0));
                 Polygon poly = new Polygon(pts);
-                Triangulation2D tri = new Triangulation2D();
                 try
                 {
                     Triangulation2D.Triangulate(poly);
@@ -182,7 +180,7 @@ namespace PumpkinCarving
         }
 
         //Add a single point
-        public void addPoint(Microsoft.Xna.Framework.Vector3 pos, Microsoft.Xna.Framework.Vector2 uv, bool filling)
+        public void addPoint(Vector3 pos, Vector2 uv, bool filling)
         {
             
             if (game.cutter.canInsert && filling == false && segments.Count > 1)
@@ -235,7 +233,6 @@ namespace PumpkinCarving
 
                 //setup connecting lines
                 curSegment.color = baseColor;
-                curSegment.start = new UVVector3();
                 curSegment.start = segments[segments.Count - 1].end;
                 curSegment.parent = this;
                 curSegment.previous = segments[segments.Count - 1];
@@ -254,9 +251,9 @@ namespace PumpkinCarving
         }
 
         //return a list of points in this cutout
-        public List<Microsoft.Xna.Framework.Vector3> getPoints()
+        public List<Vector3> getPoints()
         {
-            List<Microsoft.Xna.Framework.Vector3> pts = new List<Microsoft.Xna.Framework.Vector3>();
+            List<Vector3> pts = new List<Vector3>();
             if (segments.Count > 0)
             {
                 pts.Add(segments[0].start.position);
@@ -291,13 +288,12 @@ namespace PumpkinCarving
 
         //moves the 'active' point when the mouse is near, and the first update is true
         //puts the point at the position
-        public void moveActivePoint(Microsoft.Xna.Framework.Vector3 amount, bool firstMove)
+        public void moveActivePoint(Vector3 amount, bool firstMove)
         {
             //only move the first point with the player distance
             int idx = -1;
-            Microsoft.Xna.Framework.Vector3 closestPt = Microsoft.Xna.Framework.Vector3.Zero;
             float closestDist = float.MaxValue;
-            List<Microsoft.Xna.Framework.Vector3> pts = getPoints();
+            List<Vector3> pts = getPoints();
 
             //calculate closest pt if this is our first update
             if (firstMove)
@@ -310,7 +306,6 @@ namespace PumpkinCarving
                     {
                         closestDist = dist;
                         idx = n;
-                        closestPt = pts[n];
                     }
                 }
 

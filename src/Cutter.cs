@@ -604,7 +604,6 @@ namespace PumpkinCarving
             {
                 //find closest point you're clicking on
                 int px = -1, py = -1;
-                Vector3 closest = Vector3.Zero;
                 float distanceToClick = float.MaxValue;
                 List<Vector3> clickPoints = cutouts[currentSegment].getPoints();
                 for(int a = 0; a < clickPoints.Count; a++){
@@ -616,7 +615,6 @@ namespace PumpkinCarving
                         distanceToClick = dist;
                         px = currentSegment;
                         py = a;
-                        closest = clickPoints[a];
                     }
                 }
                 if (distanceToClick < removeLength && py != -1)
@@ -925,7 +923,6 @@ namespace PumpkinCarving
                 {
                     //get center of group of points, and set camera rotation to that point 
                    
-                    float dist = game.camera.Position.Length();
                     //get center
                     Vector3 sum = cutouts[currentSegment].findCenter();
                         

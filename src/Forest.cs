@@ -65,7 +65,6 @@ namespace PumpkinCarving
         Texture2D sky;
         Effect skyEffect;
         Effect sceneEffect;
-        float y = -400;
 
         public float randLight1 = 0;
         public float randLight2 = 0;
@@ -135,7 +134,7 @@ namespace PumpkinCarving
 				forest.Add(t2);
 			}
 
-            bridal = Game1.game.Content.Load <Model>("bridal");
+            bridal = Game1.game.Content.Load<Model>("bridal");
 
             horse = Game1.game.Content.Load<Model>("horse");
             horseman = Game1.game.Content.Load<Model>("horseman");
@@ -151,7 +150,7 @@ namespace PumpkinCarving
             effect = Game1.game.Content.Load<Effect>("NormalSkinnedEffect");
             skyEffect = Game1.game.Content.Load<Effect>("SelfIllumEffect");
 
-            sky = Game1.game.Content.Load<Texture2D>("nightSky");;
+            sky = Game1.game.Content.Load<Texture2D>("nightSky");
             skybox = Game1.game.Content.Load<Model>("skybox");
             skybox.Meshes[0].MeshParts[0].Effect = skyEffect;
 
@@ -257,8 +256,6 @@ namespace PumpkinCarving
             Game1.game.spriteBatch.Begin();
             Game1.game.spriteBatch.Draw(forestGlow, new Rectangle(0, 0, 1280, 720), Color.White);
             Game1.game.spriteBatch.End();
-
-			y += 0;
 
 			// Scale 20, then a shift of 175 along Z, shared by the sky and both forest copies.
 			Matrix worldMat = Matrix.CreateScale(20) * Matrix.CreateTranslation(new Vector3(0, 0, 175));

@@ -582,8 +582,7 @@ namespace PumpkinCarving
                     float zoomSpeed = 1;
 
                     float speed = zoomSpeed - (GamePad.GetState(playerIndex).Triggers.Left * .5f) + (GamePad.GetState(playerIndex).Triggers.Right * 2.0f);
-                    Vector2 toAdd = Vector2.Zero;
-                    toAdd = (GamePad.GetState(playerIndex).ThumbSticks.Left * speed * 2);
+                    Vector2 toAdd = (GamePad.GetState(playerIndex).ThumbSticks.Left * speed * 2);
                     toAdd.Y = -toAdd.Y;
                     toAdd.X = (float)Math.Round(toAdd.X);
                     toAdd.Y = (float)Math.Round(toAdd.Y);

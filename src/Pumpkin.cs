@@ -539,7 +539,6 @@ public class Pumpkin
         if (pointList.Count > 2)
         {
             Polygon poly = new Polygon(pointList);
-            Triangulation2D tri = new Triangulation2D();
             List<Vector3[]> triList = Triangulation2D.Triangulate(poly);
             Triangle tempTri;
             for (int i = 0; i < triList.Count; i++)

@@ -140,7 +140,7 @@ namespace PumpkinCarving
             for (int i = 0; i < eyes.Meshes.Count; ++i)
             {
                 eyeTimer.Add((rand.Next(100) * .01f) * 5);
-                eyeOn.Add(rand.Next(100) % 2 == 0 ? true : false);
+                eyeOn.Add(rand.Next(100) % 2 == 0);
             }
             
         }

@@ -309,7 +309,7 @@ namespace PumpkinCarving
                     }
                 }
 
-                if (closestDist < 1.6f)
+                if (closestDist < Cutter.moveLength)
                 {
                     pointMoving = idx;
                 }

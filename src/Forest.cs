@@ -223,9 +223,9 @@ namespace PumpkinCarving
                 // Each call turns the angle by a fixed 0.0005, not by elapsed time. Below -2π it
                 // wraps back by one full turn.
                 fogRotation[i] -= 0.0005f;
-                if (fogRotation[i] < -6.28318530718f)
+                if (fogRotation[i] < -MathHelper.TwoPi)
                 {
-                    fogRotation[i] += 6.28318530718f;
+                    fogRotation[i] += MathHelper.TwoPi;
                 }
             }
 

@@ -592,17 +592,17 @@ namespace PumpkinCarving
                     {
                         mousePos.X = 0;
                     }
-                    else if (mousePos.X > 1280)
+                    else if (mousePos.X > Resolution.X)
                     {
-                        mousePos.X = 1280;
+                        mousePos.X = Resolution.X;
                     }
                     if (mousePos.Y < 0)
                     {
                         mousePos.Y = 0;
                     }
-                    else if (mousePos.Y > 720)
+                    else if (mousePos.Y > Resolution.Y)
                     {
-                        mousePos.Y = 720;
+                        mousePos.Y = Resolution.Y;
                     }
 
                     mouseVerts[0].Color = Color.White;
@@ -941,7 +941,7 @@ namespace PumpkinCarving
                     GraphicsDevice.ResolveBackBuffer(resolver);
                     spriteBatch.Begin(SpriteBlendMode.AlphaBlend,SpriteSortMode.Immediate, SaveStateMode.None);
                     FadeEffect.Parameters["alpha"].SetValue(cameraControl.fadeTimer);
-                    FadeEffect.Parameters["ViewportSize"].SetValue(new Vector2(1280, 720));
+                    FadeEffect.Parameters["ViewportSize"].SetValue(Resolution);
                     FadeEffect.Parameters["MatrixTransform"].SetValue(Matrix.Identity);
                     GraphicsDevice.Textures[1] = resolver;
                     FadeEffect.Begin();

@@ -113,8 +113,8 @@ namespace PumpkinCarving
 
         public void finishSave(IAsyncResult result)
         {
-            string buttonPressed = Guide.EndShowKeyboardInput(result);
-            if (buttonPressed == null)
+            string name = Guide.EndShowKeyboardInput(result);
+            if (name == null)
             {
                 game.showCarveMenu = false;
                 Enable = false;
@@ -122,19 +122,19 @@ namespace PumpkinCarving
             else
             {
                 //check if the string has any bad characters
-                string val = buttonPressed;
-                buttonPressed = "";
+                string val = name;
+                name = "";
                 for (int i = 0; i < val.Length; i++)
                 {
                     if (font.Characters.Contains(val[i]) == true)
-                        buttonPressed += val[i];
+                        name += val[i];
                 }
-                if (buttonPressed.Length > 30)
+                if (name.Length > 30)
                 {
-                    buttonPressed = buttonPressed.Substring(0, 30);
+                    name = name.Substring(0, 30);
                 }
 
-                String tempFile = buttonPressed + ".crv";//also max of 30 characters
+                String tempFile = name + ".crv";//also max of 30 characters
                 bool doesExist = false;
                 for (int i = 0; i < game.filenames.filenames.Count; i++)
                 {
@@ -146,7 +146,7 @@ namespace PumpkinCarving
                     List<string> buttons = new List<string>();
                     buttons.Add("Yes, Replace it.");
                     buttons.Add("No, Keep the old one");
-                    tempName = buttonPressed;
+                    tempName = name;
                     //wait for it to not display
                     while (Guide.IsVisible == true) { }
                     Guide.BeginShowMessageBox("Carving Exists",
@@ -155,11 +155,11 @@ namespace PumpkinCarving
                 }
                 else
                 {
-                    if (buttonPressed == "")
+                    if (name == "")
                     {
-                        buttonPressed = "pumpkin" + game.filenames.filenames.Count.ToString();
+                        name = "pumpkin" + game.filenames.filenames.Count.ToString();
                     }
-                    game.cutter.Save(buttonPressed, false);
+                    game.cutter.Save(name, false);
                 }
             }
         }

@@ -288,7 +288,7 @@ namespace PumpkinCarving
 
         //moves the 'active' point when the mouse is near, and the first update is true
         //puts the point at the position
-        public void moveActivePoint(Vector3 amount, bool firstMove)
+        public void moveActivePoint(Vector3 position, bool firstMove)
         {
             //only move the first point with the player distance
             int idx = -1;

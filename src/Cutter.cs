@@ -924,18 +924,18 @@ namespace PumpkinCarving
                     //get center of group of points, and set camera rotation to that point 
                    
                     //get center
-                    Vector3 sum = cutouts[currentSegment].findCenter();
+                    Vector3 center = cutouts[currentSegment].findCenter();
                         
                     //set camera rotation to that position.
-                    if (sum.X != 0 && sum.Y != 0 && sum.Z != 0)
+                    if (center.X != 0 && center.Y != 0 && center.Z != 0)
                     {
                         // Reached only when the centre's X, Y and Z are all nonzero; a centre on
                         // any axis plane leaves the rotation unchanged.
-                        sum.Normalize();
+                        center.Normalize();
                         // Atan2 gives the centre's direction in the XZ plane in -π..π, and the
                         // next lines move it into 0..2π. A centre of (-1, 2, -1) gives -3π/4,
                         // which is stored as 5π/4 ≈ 3.93.
-                        float angle = (float)Math.Atan2(sum.Z, sum.X);
+                        float angle = (float)Math.Atan2(center.Z, center.X);
                         if (angle < 0)
                         {
                             angle = MathHelper.TwoPi + angle;

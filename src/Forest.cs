@@ -98,14 +98,14 @@ namespace PumpkinCarving
 
 			// All textures are read in this loop, and the effects are replaced only in the next
 			// one, because after the swap the BasicEffect cast would throw.
-			Model t = Game1.game.Content.Load<Model>("forest_transparent");
-			for (int i = 0; i < t.Meshes.Count; i++)
+			Model transparentModel = Game1.game.Content.Load<Model>("forest_transparent");
+			for (int i = 0; i < transparentModel.Meshes.Count; i++)
 			{
 				MeshTexture m = new MeshTexture();
-				m.mesh = t.Meshes[i];
+				m.mesh = transparentModel.Meshes[i];
 				// Only the first mesh part of each mesh is read. Any other parts keep their
 				// original effect.
-				m.texture = ((BasicEffect)t.Meshes[i].MeshParts[0].Effect).Texture;
+				m.texture = ((BasicEffect)transparentModel.Meshes[i].MeshParts[0].Effect).Texture;
 				transparent.Add(m);
 			}
 
@@ -114,24 +114,24 @@ namespace PumpkinCarving
 				transparent[i].mesh.MeshParts[0].Effect = sceneEffect;
 			}
 
-            Model r = Game1.game.Content.Load<Model>("ray");
+            Model rayModel = Game1.game.Content.Load<Model>("ray");
             rays = new MeshTexture();
-            rays.mesh = r.Meshes[0];
-            rays.texture = ((BasicEffect)r.Meshes[0].MeshParts[0].Effect).Texture;
+            rays.mesh = rayModel.Meshes[0];
+            rays.texture = ((BasicEffect)rayModel.Meshes[0].MeshParts[0].Effect).Texture;
             rays.mesh.MeshParts[0].Effect = rayEffect;
 
 			forestGlow = Game1.game.Content.Load<Texture2D>("forestGlow");
 
-            Model tmp = Game1.game.Content.Load<Model>("forest");
-			for (int i = 0; i < tmp.Meshes.Count; i++)
+            Model forestModel = Game1.game.Content.Load<Model>("forest");
+			for (int i = 0; i < forestModel.Meshes.Count; i++)
 			{
-				MeshTexture t2 = new MeshTexture();
-				t2.mesh = tmp.Meshes[i];
-				t2.texture = ((BasicEffect)tmp.Meshes[i].MeshParts[0].Effect).Texture;
+				MeshTexture m = new MeshTexture();
+				m.mesh = forestModel.Meshes[i];
+				m.texture = ((BasicEffect)forestModel.Meshes[i].MeshParts[0].Effect).Texture;
                 // The texture is read on the line above, before this swap, which keeps the same
                 // read-then-replace order.
-                t2.mesh.MeshParts[0].Effect = sceneEffect;
-				forest.Add(t2);
+                m.mesh.MeshParts[0].Effect = sceneEffect;
+				forest.Add(m);
 			}
 
             bridal = Game1.game.Content.Load<Model>("bridal");

@@ -559,11 +559,11 @@ namespace PumpkinCarving
                     {
                         if (!Guide.IsVisible)
                         {
-                            List<string> a = new List<string>();
-                            a.Add("Yes, begone with it!");
-                            a.Add("No! Dont take my Precious away!");
+                            List<string> buttons = new List<string>();
+                            buttons.Add("Yes, begone with it!");
+                            buttons.Add("No! Dont take my Precious away!");
 
-                            Guide.BeginShowMessageBox("Delete?", "Are you sure you want to delete this Carving?", a, 1, MessageBoxIcon.Warning, new AsyncCallback(deleteCarving), null);
+                            Guide.BeginShowMessageBox("Delete?", "Are you sure you want to delete this Carving?", buttons, 1, MessageBoxIcon.Warning, new AsyncCallback(deleteCarving), null);
                         }
                     }
                 }
@@ -619,10 +619,10 @@ namespace PumpkinCarving
                         {
                             try
                             {
-                                Texture2D a = pumpkin.depthBuffer.GetTexture();
-                                a.GetData<float>(pixels);
-                                a = pumpkin.uvBuffer.GetTexture();
-                                a.GetData<Vector2>(uvs);
+                                Texture2D texture = pumpkin.depthBuffer.GetTexture();
+                                texture.GetData<float>(pixels);
+                                texture = pumpkin.uvBuffer.GetTexture();
+                                texture.GetData<Vector2>(uvs);
                                 pumpkin.depthDataDirty = false;
                             }
                             catch (Exception e)

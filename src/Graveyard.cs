@@ -55,10 +55,10 @@ namespace PumpkinCarving
         {
             game = g;
 
-            Model GY = game.Content.Load<Model>("graveyard");
-            Model GY2 = game.Content.Load<Model>("graveyardTrees");
+            Model graveyard = game.Content.Load<Model>("graveyard");
+            Model graveyardTrees = game.Content.Load<Model>("graveyardTrees");
             skybox = game.Content.Load<Model>("skybox");
-            Model GYTransparent = game.Content.Load<Model>("graveyardTransparent");
+            Model graveyardTransparent = game.Content.Load<Model>("graveyardTransparent");
 
             sceneEffect = game.Content.Load<Effect>("WitchSceneEffect");
             skyboxEffect = game.Content.Load<Effect>("SelfIllumEffect");
@@ -91,7 +91,7 @@ namespace PumpkinCarving
                 hedge[i].mesh.MeshParts[0].Effect = sceneEffect;
 
             alpha = new List<MeshTexture>();
-            foreach (ModelMesh m in GYTransparent.Meshes)
+            foreach (ModelMesh m in graveyardTransparent.Meshes)
             {
                 MeshTexture temp = new MeshTexture();
 
@@ -103,7 +103,7 @@ namespace PumpkinCarving
                 alpha[i].mesh.MeshParts[0].Effect = treeEffect;
 
             scene = new List<MeshTexture>();
-            foreach (ModelMesh m in GY.Meshes)
+            foreach (ModelMesh m in graveyard.Meshes)
             {
                 MeshTexture temp = new MeshTexture();
 
@@ -115,7 +115,7 @@ namespace PumpkinCarving
                 scene[i].mesh.MeshParts[0].Effect = sceneEffect;
 
             trees = new List<MeshTexture>();
-            foreach (ModelMesh m in GY2.Meshes)
+            foreach (ModelMesh m in graveyardTrees.Meshes)
             {
                 MeshTexture temp = new MeshTexture();
 
@@ -131,20 +131,20 @@ namespace PumpkinCarving
 
             fogRotation = new List<float>();
             fogDistance = new List<Vector2>();
-            List<float> rr = new List<float>();
+            List<float> distances = new List<float>();
             // Gives 300 radii from 20 to 79.94: Next(1000) returns 0 to 999, which is multiplied
             // by .001 and by 60, and then 20 is added. For example, 500 gives 50.
             for (int i = 0; i < 300; i++)
-                rr.Add(rand.Next(1000) * .001f * 60 + 20);
+                distances.Add(rand.Next(1000) * .001f * 60 + 20);
             // Sorted ascending and read backwards, so the fog lists hold the outermost sprite
             // first and Draw lays down the fog from the outside in.
-            rr.Sort();
-            for (int i = rr.Count - 1; i >= 0; i--)
+            distances.Sort();
+            for (int i = distances.Count - 1; i >= 0; i--)
             {
                 // The start angle is 0 to 6.27 radians (Next(628) * .01), and the height is -2 to
                 // 2.95 (Next(100) * .05 - 2).
                 fogRotation.Add(rand.Next(628) * .01f);
-                fogDistance.Add(new Vector2(rr[i], rand.Next(100) * .01f * 5 - 2));
+                fogDistance.Add(new Vector2(distances[i], rand.Next(100) * .01f * 5 - 2));
             }
 
             fog = game.Content.Load<Model>("fog");

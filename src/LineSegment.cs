@@ -80,10 +80,10 @@ namespace PumpkinCarving
             // The length of the cross product is twice the triangle's area, and dividing it by the
             // base gives the point's distance to the line. For example, start (0,0), end (4,2) and
             // point (2,0) give a length of 4 over a base of about 4.472, which is about 0.894.
-            Vector3 Area = Vector3.Cross(CA, AB);
+            Vector3 cross = Vector3.Cross(CA, AB);
 
 
-            float area = Area.Length();
+            float area = cross.Length();
 
             float baseLength = (end.uv - start.uv).Length();
 

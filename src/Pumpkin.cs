@@ -198,10 +198,10 @@ public class Pumpkin
         }
         else
         {
-            Vector3 test = new Vector3(0, .5f, 1);
-            test.Normalize();
+            Vector3 lightDir = new Vector3(0, .5f, 1);
+            lightDir.Normalize();
 
-            brdfEffect.Parameters["light1"].SetValue(test);
+            brdfEffect.Parameters["light1"].SetValue(lightDir);
             brdfEffect.Parameters["light1Strength"].SetValue(1f);
             brdfEffect.Parameters["light2Strength"].SetValue(0);
         }
@@ -311,9 +311,9 @@ public class Pumpkin
         brdfEffect.Parameters["View"].SetValue(game.camera.View);
         brdfEffect.Parameters["Projection"].SetValue(game.camera.Projection);
         brdfEffect.Parameters["EyePos"].SetValue(game.camera.Position);
-        Matrix whatever = pumpkin.Meshes[0].ParentBone.Transform * Matrix.CreateScale(scale) * mat;
-        brdfEffect.Parameters["World"].SetValue(whatever);
-        brdfEffect.Parameters["WorldInt"].SetValue(whatever);
+        Matrix world = pumpkin.Meshes[0].ParentBone.Transform * Matrix.CreateScale(scale) * mat;
+        brdfEffect.Parameters["World"].SetValue(world);
+        brdfEffect.Parameters["WorldInt"].SetValue(world);
         brdfEffect.Parameters["specStrength"].SetValue(.3f);
         brdfEffect.Parameters["specColor"].SetValue(new Vector4(.5f, .55f, .6f, 1));
         brdfEffect.Parameters["light1"].SetValue(new Vector3(100, 0, 500));

@@ -38,8 +38,8 @@ namespace PumpkinCarving
 			game = g;
 			Model patchModel = game.Content.Load<Model>("carvingField");
 			Model patchModelTransparent = game.Content.Load<Model>("carvingTransparent");
-			Model _cornstalks = game.Content.Load<Model>("carvingCornstalks");
-			Model _hay = game.Content.Load<Model>("hayBale");
+			Model cornstalksModel = game.Content.Load<Model>("carvingCornstalks");
+			Model hayModel = game.Content.Load<Model>("hayBale");
 
 			pumpkinTexture=game.Content.Load<Texture2D>("pumpkin1_diffuse");
 			pumpkinBRDF=game.Content.Load<Texture2D>("pumpkin_BRDF");
@@ -62,8 +62,8 @@ namespace PumpkinCarving
 			flames.mesh.MeshParts[0].Effect=fireEffect;
 
 			hay=new MeshTexture();
-			hay.mesh=_hay.Meshes[0];
-			hay.texture=((BasicEffect)_hay.Meshes[0].MeshParts[0].Effect).Texture;
+			hay.mesh=hayModel.Meshes[0];
+			hay.texture=((BasicEffect)hayModel.Meshes[0].MeshParts[0].Effect).Texture;
 			hay.mesh.MeshParts[0].Effect=hayEffect;
 
 			signGlow=game.Content.Load<Model>("carvingSignGlow");
@@ -96,7 +96,7 @@ namespace PumpkinCarving
 				patchTransparent[i].mesh.MeshParts[0].Effect=fieldEffect;
 			}
 			cornstalks=new List<MeshTexture>();
-			foreach(ModelMesh mesh in _cornstalks.Meshes)
+			foreach(ModelMesh mesh in cornstalksModel.Meshes)
 			{
 				MeshTexture mt=new MeshTexture();
 				mt.mesh=mesh;

@@ -82,22 +82,22 @@ namespace PumpkinCarving
             skybox.Meshes[0].MeshParts[0].Effect = skyboxEffect;
 
             //breakdown the model into texture and mask for redrawing texture later
-            Model one = Game1.game.Content.Load<Model>("witchScene");
-            for (int i = 0; i < one.Meshes.Count; ++i)
+            Model sceneModel = Game1.game.Content.Load<Model>("witchScene");
+            for (int i = 0; i < sceneModel.Meshes.Count; ++i)
             {
                 MeshTexture m = new MeshTexture();
-                m.mesh = one.Meshes[i];
-                m.texture = ((BasicEffect)one.Meshes[i].MeshParts[0].Effect).Texture;
+                m.mesh = sceneModel.Meshes[i];
+                m.texture = ((BasicEffect)sceneModel.Meshes[i].MeshParts[0].Effect).Texture;
                 m.mesh.MeshParts[0].Effect = sceneEffect;
                 mainScene.Add(m);
             }
 
-            Model two = Game1.game.Content.Load<Model>("witch_Transparent");
-            for (int i = 0; i < two.Meshes.Count; ++i)
+            Model transparentModel = Game1.game.Content.Load<Model>("witch_Transparent");
+            for (int i = 0; i < transparentModel.Meshes.Count; ++i)
             {
                 MeshTexture m = new MeshTexture();
-                m.mesh = two.Meshes[i];
-                m.texture = ((BasicEffect)two.Meshes[i].MeshParts[0].Effect).Texture;
+                m.mesh = transparentModel.Meshes[i];
+                m.texture = ((BasicEffect)transparentModel.Meshes[i].MeshParts[0].Effect).Texture;
                 m.mesh.MeshParts[0].Effect = transparentEffect;
                 transparent.Add(m);
             }
@@ -116,18 +116,18 @@ namespace PumpkinCarving
 
             fogRotation = new List<float>();
             fogDistance = new List<Vector2>();
-            List<float> temp = new List<float>();
+            List<float> distances = new List<float>();
             //randomize the fog positions
             for (int i = 0; i < 300; ++i)
             {
-                temp.Add(rand.Next(1000) * .001f * 60 + 20);
+                distances.Add(rand.Next(1000) * .001f * 60 + 20);
             }
             //sort for transparency reasons
-            temp.Sort();
-            for (int i = temp.Count - 1; i >= 0; --i)
+            distances.Sort();
+            for (int i = distances.Count - 1; i >= 0; --i)
             {
                 fogRotation.Add(rand.Next(628) * .01f);
-                fogDistance.Add(new Vector2(temp[i], rand.Next(100) * .01f * 5 - 2f));
+                fogDistance.Add(new Vector2(distances[i], rand.Next(100) * .01f * 5 - 2f));
             }
             fog = Game1.game.Content.Load<Model>("fog");
             fog1 = Game1.game.Content.Load<Texture2D>("fog1");
